@@ -1,0 +1,367 @@
+using System.Collections.Generic;
+using System.Linq;
+using HarmonyLib;
+using UnityEngine;
+
+namespace Hunting.Patches;
+
+[HarmonyPatch(typeof(ObjectDB), nameof(ObjectDB.UpdateItemHashes))]
+public class ObjectDBPatch
+{
+	/// <summary>
+	/// One cache per tier, mapping each creature prefab name from that tier's config list to an
+	/// icon. All of them are rebuilt whenever ObjectDB item hashes update.
+	/// </summary>
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier1 = new Dictionary<string, Sprite>();
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier2 = new Dictionary<string, Sprite>();
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier3 = new Dictionary<string, Sprite>();
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier4 = new Dictionary<string, Sprite>();
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier5 = new Dictionary<string, Sprite>();
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier6 = new Dictionary<string, Sprite>();
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier7 = new Dictionary<string, Sprite>();
+	public static readonly IDictionary<string, Sprite> _SpritesDictTier8 = new Dictionary<string, Sprite>();
+	/// <summary>
+	/// Every tier is cleared and rebuilt on each call. If ZNetScene is not ready yet, a tier is
+	/// left empty until the next update.
+	/// </summary>
+	private static void Postfix(ObjectDB __instance)
+	{
+		GetTier1Sprites(__instance);
+		GetTier2Sprites(__instance);
+		GetTier3Sprites(__instance);
+		GetTier4Sprites(__instance);
+		GetTier5Sprites(__instance);
+		GetTier6Sprites(__instance);
+		GetTier7Sprites(__instance);
+		GetTier8Sprites(__instance);
+	}
+
+	/// <summary>
+	/// Fills the tier 1 cache from the tier 1 config list. Tiers 2 to 8 repeat the same steps with
+	/// their own config entry and dictionary.
+	/// </summary>
+	private static void GetTier1Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier1.Clear();
+
+		// Splitting on both comma and space turns "a, b" into an empty entry between them. That
+		// entry finds no prefab and is skipped.
+		var creatures = Plugin._tier1Meadows.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		// Prefab lookups need a loaded ZNetScene. Before it loads, the cache is only cleared.
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			// Config names are looked up by stable hash, so each name must match the prefab name
+			// exactly.
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				// Every pass overwrites drop, so only the last entry in the drop list decides the
+				// result. If that entry's name has "trophy" in it, its own name is used; otherwise
+				// the first drop's name is used.
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			// Creatures with no matching item prefab get no entry at all, so readers must handle a
+			// missing key.
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				// Add throws on a repeated name in the config list. The exception aborts this tier
+				// and every later tier in this call.
+				_SpritesDictTier1.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			// The map pin sprite is used when the item prefab has no ItemDrop. SingleOrDefault
+			// throws if more than one loaded sprite has this name, and returns null if none does.
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier1.Add(creature, defaultSprite);
+		}
+	}
+	
+	private static void GetTier2Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier2.Clear();
+
+		// Same as tier 1, using the tier 2 config list.
+		var creatures = Plugin._tier2BlackForest.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				_SpritesDictTier2.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier2.Add(creature, defaultSprite);
+		}
+	}
+	
+	private static void GetTier3Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier3.Clear();
+
+		// Same as tier 1, using the tier 3 config list.
+		var creatures = Plugin._tier3Swamps.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				_SpritesDictTier3.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier3.Add(creature, defaultSprite);
+		}
+	}
+	
+	private static void GetTier4Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier4.Clear();
+
+		// Same as tier 1, using the tier 4 config list.
+		var creatures = Plugin._tier4Mountains.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				_SpritesDictTier4.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier4.Add(creature, defaultSprite);
+		}
+	}
+	
+	private static void GetTier5Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier5.Clear();
+
+		// Same as tier 1, using the tier 5 config list.
+		var creatures = Plugin._tier5Plains.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				_SpritesDictTier5.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier5.Add(creature, defaultSprite);
+		}
+	}
+	
+	private static void GetTier6Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier6.Clear();
+
+		// Same as tier 1, using the tier 6 config list.
+		var creatures = Plugin._tier6Mistlands.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				_SpritesDictTier6.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier6.Add(creature, defaultSprite);
+		}
+	}
+	
+	private static void GetTier7Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier7.Clear();
+
+		// Same as tier 1, using the tier 7 config list.
+		var creatures = Plugin._tier7Ashlands.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				_SpritesDictTier7.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier7.Add(creature, defaultSprite);
+		}
+	}
+	
+	private static void GetTier8Sprites(ObjectDB objectDB)
+	{
+		_SpritesDictTier8.Clear();
+
+		// Same as tier 1, using the tier 8 config list.
+		var creatures = Plugin._tier8DeepNorth.Value.Split(',', ' ');
+		ZNetScene zNetScene = ZNetScene.instance;
+
+		if (!zNetScene || zNetScene.m_prefabs.Count <= 0) return;
+		foreach (var creature in creatures)
+		{
+			var drop = creature;
+			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (itemPrefab == null)
+				continue;
+
+			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
+			if (component != null)
+			{
+				foreach (CharacterDrop.Drop value in component.m_drops)
+				{
+					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+				}
+			}
+			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab2 == null)
+				continue;
+			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
+			if (component2 != null)
+			{
+				_SpritesDictTier8.Add(creature, component2.m_itemData.GetIcon());
+				continue;
+			}
+
+			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
+			_SpritesDictTier8.Add(creature, defaultSprite);
+		}
+	}
+}
