@@ -4,7 +4,6 @@ using HarmonyLib;
 using SkillManager;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Hunting.Patches;
 
@@ -101,9 +100,8 @@ public class EnemyHudPatch
 		        continue;
 	        }
 
-	        // This return ends the whole loop, not just this entry, so HUDs after a player are not
-	        // refreshed this frame.
-	        if (hudData.m_character.IsPlayer()) return;     
+	        // A player's HUD gets no HP text; the HUDs after it are still refreshed.
+	        if (hudData.m_character.IsPlayer()) continue;     
 	        if (!HpText.TryGetValue(hudData, out TMP_Text text)) continue;
 
 	        if (hudData.m_character == null || Player.m_localPlayer == null || hudData.m_character == Player.m_localPlayer)

@@ -33,7 +33,7 @@ public class Tier2Tracker : MonoBehaviour
         // There is no local player on a dedicated server or before spawn.
         if (!player) return;
         
-        Vector2 distance = player.transform.position - transform.position;
+        Vector3 distance = player.transform.position - transform.position;
         // The skill factor runs from 0 to 1 and is compared with level / 100. Level 20 needs a
         // factor of at least 0.2.
         float skillFactor = player.GetSkillFactor("Hunting");
