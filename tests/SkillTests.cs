@@ -29,13 +29,14 @@ public class SkillTests
     [Fact]
     public void MeadowsPreyGiveLessAsTheLevelPasses10And20And30()
     {
-        foreach ((int level, float deer, float wolf) in new[] { (10, 1f, 1f), (11, 0.8f, 1f), (21, 0.5f, 1f), (31, 0.2f, 1f) })
+        foreach ((int level, float deer) in new[] { (10, 1f), (11, 0.8f), (21, 0.5f), (31, 0.2f) })
         {
             Player player = World.Load(level: level);
             World.Spawn("Deer").Hit(player);
             Assert.Equal(deer, player.HuntingSkill().m_accumulator, 0.0001f);
+            // Prey of other tiers always give 1.
             World.Spawn("Wolf").Hit(player);
-            Assert.Equal(deer + wolf, player.HuntingSkill().m_accumulator, 0.0001f);
+            Assert.Equal(deer + 1f, player.HuntingSkill().m_accumulator, 0.0001f);
         }
     }
 

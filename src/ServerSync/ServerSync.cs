@@ -123,8 +123,9 @@ internal class ConfigSync
 		if (writingValues || !entry.SynchronizedConfig || !ZNet.instance) return;
 		if (ZNet.instance.IsServer())
 		{
+			ZPackage package = Package();
 			foreach (ZNetPeer peer in ZNet.instance.m_peers)
-				peer.m_rpc.Invoke(RpcName, Package());
+				peer.m_rpc.Invoke(RpcName, package);
 			return;
 		}
 		if (!serverValues.TryGetValue(entry, out object? serverValue)) return;
