@@ -50,7 +50,7 @@ public class MinimapAndHudTests
         }
 
         Plugin._tier1Meadows.Value = "Boar";
-        World.Frames();
+        World.Frames(2);
         Assert.Empty(Minimap.instance.m_pins);
     }
 

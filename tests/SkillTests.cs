@@ -131,6 +131,15 @@ public class SkillTests
         trollDrops.m_drops = [new() { m_prefab = meat, m_amountMin = 2, m_amountMax = 2 }];
         troll.Hit(player, 1000f);
         Assert.Equal([new(meat, 2)], trollDrops.m_dropped);
+
+        // Prey killed by another hit, even after a hunting hit, drops the game's own list.
+        player.HuntingSkill().m_level = 100;
+        Character boar = World.Spawn("Boar");
+        CharacterDrop boarDrops = boar.GetComponent<CharacterDrop>()!;
+        boarDrops.m_drops = [new() { m_prefab = meat, m_amountMin = 2, m_amountMax = 2 }];
+        boar.Hit(player);
+        boar.Hit(null, 1000f);
+        Assert.Equal([new(meat, 2)], boarDrops.m_dropped);
     }
 
     [Fact]

@@ -37,7 +37,7 @@ internal static class World
         main.AddComponent<Minimap>();
         main.AddComponent<MessageHud>();
         main.AddComponent<EnemyHud>();
-        GameObject meat = Item("RawMeat", true);
+        GameObject meat = Item("RawMeat", true), hide = Item("LeatherScraps", true);
         foreach (string name in new[] { "Deer", "Boar", "Wolf", "Razorback_TW", "Troll" })
         {
             GameObject prefab = new(name);
@@ -45,9 +45,10 @@ internal static class World
             prefab.AddComponent<Collider>();
             prefab.AddComponent<Character>().m_name = "$enemy_" + name;
             Localization.instance.AddWord("$enemy_" + name, name);
-            // The wolf's trophy is no item, so its pin gets the game's own icon.
+            // The wolf's trophy is no item, so its pin gets the game's own icon. The trophy is
+            // neither first nor last, and still gives the icon.
             prefab.AddComponent<CharacterDrop>().m_drops =
-                [new() { m_prefab = meat }, new() { m_prefab = Item("Trophy" + name, name != "Wolf") }];
+                [new() { m_prefab = meat }, new() { m_prefab = Item("Trophy" + name, name != "Wolf") }, new() { m_prefab = hide }];
             s_scene.m_prefabs.Add(prefab);
         }
     }

@@ -20,8 +20,8 @@ public class CharacterDropPatch
     [HarmonyPriority(100), UsedImplicitly]
     private static void Postfix(CharacterDrop __instance, ref List<KeyValuePair<GameObject, int>> __result)
     {
-        // The flag is set by the damage prefix below, so drops are only changed after a player hit
-        // prey with a hunting weapon.
+        // The flag is set by the damage prefix below, so drops are only changed when the killing
+        // hit was a player's hit on prey with a hunting weapon.
         if (!CharacterPatch._isHunting || !__instance.m_character || !Player.m_localPlayer || !CharacterPatch.IsPrey(__instance.m_character)) return;
         var value = new List<KeyValuePair<GameObject, int>>();
         // Doubles per creature level above one: level 1 gives 1 and level 3 gives 4. This scales
@@ -45,7 +45,7 @@ public class CharacterDropPatch
             // The roll is 1 to 99, so the bonus applies with about level/99 odds, and always from
             // level 99 up. With no skill data the comparison is false and the plain amount is
             // kept.
-            var num3 = new System.Random().Next(1, 100);
+            var num3 = Random.Range(1, 100);
             Player.m_localPlayer.GetSkills().m_skillData.TryGetValue((Skills.SkillType)Mathf.Abs("Hunting".GetStableHashCode()), out var skill);
             float num4 = num3;
             if (num4 <= skill?.m_level)
@@ -79,6 +79,8 @@ public class CharacterPatch
     [HarmonyPatch(typeof(Character), nameof(Character.RPC_Damage)), HarmonyPrefix]
     private static void RpcDamage_Prefix(Character __instance, HitData hit)
     {
+        // Each hit sets the flag anew, so only a hunting hit marks the death it causes.
+        _isHunting = false;
         if (hit.GetAttacker() is not Player player || player.GetCurrentWeapon() == null || player.GetCurrentWeapon() == player.m_unarmedWeapon.m_itemData ||
             !IsUsingHuntingWeapon(player) || !IsPrey(__instance)) return;
         _isHunting = true;

@@ -63,12 +63,12 @@ public class ObjectDBPatch
 			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
 			if (component != null)
 			{
-				// Every pass overwrites drop, so only the last entry in the drop list decides the
-				// result. If that entry's name has "trophy" in it, its own name is used; otherwise
-				// the first drop's name is used.
+				// The first entry in the drop list whose name has "trophy" in it is used; if none
+				// has, the first drop's name is used.
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			// Creatures with no matching item prefab get no entry at all, so readers must handle a
@@ -79,16 +79,15 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				// Add throws on a repeated name in the config list. The exception aborts this tier
-				// and every later tier in this call.
-				_SpritesDictTier1.Add(creature, component2.m_itemData.GetIcon());
+				// A name repeated in the config list sets the same entry again.
+				_SpritesDictTier1[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			// The map pin sprite is used when the item prefab has no ItemDrop. SingleOrDefault
 			// throws if more than one loaded sprite has this name, and returns null if none does.
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier1.Add(creature, defaultSprite);
+			_SpritesDictTier1[creature] = defaultSprite;
 		}
 	}
 	
@@ -114,6 +113,7 @@ public class ObjectDBPatch
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
@@ -122,12 +122,12 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				_SpritesDictTier2.Add(creature, component2.m_itemData.GetIcon());
+				_SpritesDictTier2[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier2.Add(creature, defaultSprite);
+			_SpritesDictTier2[creature] = defaultSprite;
 		}
 	}
 	
@@ -153,6 +153,7 @@ public class ObjectDBPatch
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
@@ -161,12 +162,12 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				_SpritesDictTier3.Add(creature, component2.m_itemData.GetIcon());
+				_SpritesDictTier3[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier3.Add(creature, defaultSprite);
+			_SpritesDictTier3[creature] = defaultSprite;
 		}
 	}
 	
@@ -192,6 +193,7 @@ public class ObjectDBPatch
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
@@ -200,12 +202,12 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				_SpritesDictTier4.Add(creature, component2.m_itemData.GetIcon());
+				_SpritesDictTier4[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier4.Add(creature, defaultSprite);
+			_SpritesDictTier4[creature] = defaultSprite;
 		}
 	}
 	
@@ -231,6 +233,7 @@ public class ObjectDBPatch
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
@@ -239,12 +242,12 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				_SpritesDictTier5.Add(creature, component2.m_itemData.GetIcon());
+				_SpritesDictTier5[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier5.Add(creature, defaultSprite);
+			_SpritesDictTier5[creature] = defaultSprite;
 		}
 	}
 	
@@ -270,6 +273,7 @@ public class ObjectDBPatch
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
@@ -278,12 +282,12 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				_SpritesDictTier6.Add(creature, component2.m_itemData.GetIcon());
+				_SpritesDictTier6[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier6.Add(creature, defaultSprite);
+			_SpritesDictTier6[creature] = defaultSprite;
 		}
 	}
 	
@@ -309,6 +313,7 @@ public class ObjectDBPatch
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
@@ -317,12 +322,12 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				_SpritesDictTier7.Add(creature, component2.m_itemData.GetIcon());
+				_SpritesDictTier7[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier7.Add(creature, defaultSprite);
+			_SpritesDictTier7[creature] = defaultSprite;
 		}
 	}
 	
@@ -348,6 +353,7 @@ public class ObjectDBPatch
 				foreach (CharacterDrop.Drop value in component.m_drops)
 				{
 					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
+					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
@@ -356,12 +362,12 @@ public class ObjectDBPatch
 			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
 			if (component2 != null)
 			{
-				_SpritesDictTier8.Add(creature, component2.m_itemData.GetIcon());
+				_SpritesDictTier8[creature] = component2.m_itemData.GetIcon();
 				continue;
 			}
 
 			Sprite defaultSprite = Resources.FindObjectsOfTypeAll<Sprite>().SingleOrDefault(x => x.name == "mapicon_pin");
-			_SpritesDictTier8.Add(creature, defaultSprite);
+			_SpritesDictTier8[creature] = defaultSprite;
 		}
 	}
 }

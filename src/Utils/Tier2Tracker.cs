@@ -38,7 +38,7 @@ public class Tier2Tracker : MonoBehaviour
         // factor of at least 0.2.
         float skillFactor = player.GetSkillFactor("Hunting");
         
-        if (m_pinData == null && distance.magnitude < m_trackRange.x && _tier2BlackForestLevel.Value > 0 && skillFactor >= _tier2BlackForestLevel.Value/100f)
+        if (m_pinData == null && distance.magnitude < m_trackRange.x && _tier2BlackForestLevel.Value > 0 && skillFactor >= _tier2BlackForestLevel.Value/100f && _CreatureList.Contains(gameObject.name.Replace("(Clone)", "")))
         {
             m_pinData = Minimap.instance.AddPin(transform.position, Minimap.PinType.None, m_preyName, false, false);
             m_pinData.m_icon = m_pinIcon;

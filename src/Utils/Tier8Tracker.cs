@@ -34,7 +34,7 @@ public class Tier8Tracker : MonoBehaviour
         switch (m_pinData)
         {
             // A level of 0 or less turns this tier off.
-            case null when num.magnitude < m_trackRange.x && Plugin._tier8DeepNorthLevel.Value > 0 && skillFactor >= Plugin._tier8DeepNorthLevel.Value / 100f:
+            case null when num.magnitude < m_trackRange.x && Plugin._tier8DeepNorthLevel.Value > 0 && skillFactor >= Plugin._tier8DeepNorthLevel.Value / 100f && Plugin._CreatureList.Contains(gameObject.name.Replace("(Clone)", "")):
                 m_pinData = Minimap.instance.AddPin(transform.position, Minimap.PinType.None, m_preyName, false,false);
                 m_pinData.m_icon = m_pinIcon;
                 m_pinData.m_worldSize = 0.0f;
