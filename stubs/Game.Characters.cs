@@ -147,14 +147,14 @@ public class CharacterDrop : MonoBehaviour
 
     private void Awake() => m_character = GetComponent<Character>()!;
 
-    /// <summary>Each drop with a prefab, by its chance, with an amount from min to max.</summary>
+    /// <summary>Each drop with a prefab, by its chance, with the amount rolled as the plug-in rolls it.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public List<KeyValuePair<GameObject, int>> GenerateDropList()
     {
         List<KeyValuePair<GameObject, int>> drops = new();
         foreach (Drop drop in m_drops)
             if (drop.m_prefab && UnityEngine.Random.value <= drop.m_chance)
-                drops.Add(new(drop.m_prefab!, UnityEngine.Random.Range(drop.m_amountMin, drop.m_amountMax + 1)));
+                drops.Add(new(drop.m_prefab!, UnityEngine.Random.Range(drop.m_amountMin, drop.m_amountMax)));
         return drops;
     }
 
