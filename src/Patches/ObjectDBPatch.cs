@@ -56,31 +56,31 @@ public class ObjectDBPatch
 			var drop = creature;
 			// Config names are looked up by stable hash, so each name must match the prefab name
 			// exactly.
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
 				// The first entry in the drop list whose name has "trophy" in it is used; if none
 				// has, the first drop's name is used.
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
 			// Creatures with no matching item prefab get no entry at all, so readers must handle a
 			// missing key.
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
 				// A name repeated in the config list sets the same entry again.
-				_SpritesDictTier1[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier1[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
@@ -103,26 +103,26 @@ public class ObjectDBPatch
 		foreach (var creature in creatures)
 		{
 			var drop = creature;
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
-				_SpritesDictTier2[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier2[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
@@ -143,26 +143,26 @@ public class ObjectDBPatch
 		foreach (var creature in creatures)
 		{
 			var drop = creature;
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
-				_SpritesDictTier3[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier3[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
@@ -183,26 +183,26 @@ public class ObjectDBPatch
 		foreach (var creature in creatures)
 		{
 			var drop = creature;
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
-				_SpritesDictTier4[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier4[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
@@ -223,26 +223,26 @@ public class ObjectDBPatch
 		foreach (var creature in creatures)
 		{
 			var drop = creature;
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
-				_SpritesDictTier5[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier5[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
@@ -263,26 +263,26 @@ public class ObjectDBPatch
 		foreach (var creature in creatures)
 		{
 			var drop = creature;
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
-				_SpritesDictTier6[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier6[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
@@ -303,26 +303,26 @@ public class ObjectDBPatch
 		foreach (var creature in creatures)
 		{
 			var drop = creature;
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
-				_SpritesDictTier7[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier7[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
@@ -343,26 +343,26 @@ public class ObjectDBPatch
 		foreach (var creature in creatures)
 		{
 			var drop = creature;
-			GameObject itemPrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
-			if (itemPrefab == null)
+			GameObject creaturePrefab = zNetScene.GetPrefab(StringExtensionMethods.GetStableHashCode(creature));
+			if (creaturePrefab == null)
 				continue;
 
-			CharacterDrop component = itemPrefab.GetComponent<CharacterDrop>();
-			if (component != null)
+			CharacterDrop characterDrop = creaturePrefab.GetComponent<CharacterDrop>();
+			if (characterDrop != null)
 			{
-				foreach (CharacterDrop.Drop value in component.m_drops)
+				foreach (CharacterDrop.Drop entry in characterDrop.m_drops)
 				{
-					drop = value.m_prefab.name.ToLower().Contains("trophy") ? value.m_prefab.name : component.m_drops[0].m_prefab.name;
-					if (value.m_prefab.name.ToLower().Contains("trophy")) break;
+					drop = entry.m_prefab.name.ToLower().Contains("trophy") ? entry.m_prefab.name : characterDrop.m_drops[0].m_prefab.name;
+					if (entry.m_prefab.name.ToLower().Contains("trophy")) break;
 				}
 			}
-			GameObject itemPrefab2 = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
-			if (itemPrefab2 == null)
+			GameObject itemPrefab = objectDB.GetItemPrefab(StringExtensionMethods.GetStableHashCode(drop));
+			if (itemPrefab == null)
 				continue;
-			ItemDrop component2 = itemPrefab2.GetComponent<ItemDrop>();
-			if (component2 != null)
+			ItemDrop itemDrop = itemPrefab.GetComponent<ItemDrop>();
+			if (itemDrop != null)
 			{
-				_SpritesDictTier8[creature] = component2.m_itemData.GetIcon();
+				_SpritesDictTier8[creature] = itemDrop.m_itemData.GetIcon();
 				continue;
 			}
 
