@@ -23,47 +23,46 @@ public class CharacterDropPatch
         // The flag is set by the damage prefix below, so drops are only changed when the killing
         // hit was a player's hit on prey with a hunting weapon.
         if (!CharacterPatch._isHunting || !__instance.m_character || !Player.m_localPlayer || !CharacterPatch.IsPrey(__instance.m_character)) return;
-        var value = new List<KeyValuePair<GameObject, int>>();
+        var dropList = new List<KeyValuePair<GameObject, int>>();
         // Doubles per creature level above one: level 1 gives 1 and level 3 gives 4. This scales
         // both the chance and the amount of drops flagged for level scaling.
-        var num1 = !__instance.m_character ? 1 : Mathf.Max(1, (int) Mathf.Pow(2f, __instance.m_character.GetLevel() - 1));
+        var levelFactor = !__instance.m_character ? 1 : Mathf.Max(1, (int) Mathf.Pow(2f, __instance.m_character.GetLevel() - 1));
         foreach (var drop in __instance.m_drops)
         {
             if (!drop.m_prefab) continue;
             var chance = drop.m_chance;
             if (drop.m_levelMultiplier)
-                chance *= num1;
+                chance *= levelFactor;
             // After scaling, a chance of 1 or more always drops.
             if (!(Random.value <= chance)) continue;
-            var num2 = Random.Range(drop.m_amountMin, drop.m_amountMax);
+            var amount = Random.Range(drop.m_amountMin, drop.m_amountMax);
             if (drop.m_levelMultiplier)
-                num2 *= num1;
+                amount *= levelFactor;
             // One-per-player drops take the player count and ignore the rolled amount.
             if (drop.m_onePerPlayer)
-                num2 = ZNet.instance.GetNrOfPlayers();
-            if (num2 <= 0) continue;
+                amount = ZNet.instance.GetNrOfPlayers();
+            if (amount <= 0) continue;
             // The roll is 1 to 99, so the bonus applies with about level/99 odds, and always from
             // level 99 up. With no skill data the comparison is false and the plain amount is
             // kept.
-            var num3 = Random.Range(1, 100);
+            var roll = Random.Range(1, 100);
             Player.m_localPlayer.GetSkills().m_skillData.TryGetValue((Skills.SkillType)Mathf.Abs("Hunting".GetStableHashCode()), out var skill);
-            float num4 = num3;
-            if (num4 <= skill?.m_level)
+            if (roll <= skill?.m_level)
             {
                 // Yield is f × (1 + skill factor). With f = 1 and a factor of 0.5 this gives 1.5,
                 // so an amount of 2 becomes 3 minus up to 1. Truncated, that is 2 or 3, and the
                 // result is capped at 25.
-                var skillFactor = Plugin._huntingYieldFactor.Value + Plugin._huntingYieldFactor.Value * Player.m_localPlayer.GetSkillFactor("Hunting");
-                var num5 = num2 * skillFactor - Random.Range(0f, 1f);
-                value.Add(new KeyValuePair<GameObject, int>(drop.m_prefab, (int)(num5 >= 25.0f ? 25.0f : num5)));
+                var yieldFactor = Plugin._huntingYieldFactor.Value + Plugin._huntingYieldFactor.Value * Player.m_localPlayer.GetSkillFactor("Hunting");
+                var bonusAmount = amount * yieldFactor - Random.Range(0f, 1f);
+                dropList.Add(new KeyValuePair<GameObject, int>(drop.m_prefab, (int)(bonusAmount >= 25.0f ? 25.0f : bonusAmount)));
             }
             else
-                value.Add(new KeyValuePair<GameObject, int>(drop.m_prefab, num2));
+                dropList.Add(new KeyValuePair<GameObject, int>(drop.m_prefab, amount));
         }
         // Only drops with a prefab go into the list. If none has one, the game's own result is
         // left as it is.
         if (__instance.m_drops.Any(drop => drop.m_prefab != null))
-            __result = value;
+            __result = dropList;
     }
 }
 
@@ -86,15 +85,15 @@ public class CharacterPatch
         _isHunting = true;
         player.GetSkills().m_skillData.TryGetValue((Skills.SkillType)Mathf.Abs("Hunting".GetStableHashCode()), out var skill);
         var name = __instance.gameObject.name.Replace("(Clone)", "");
-        var source = Plugin._tier1Meadows.Value.Split(new[] { ',', ' ' });
+        var meadowsPrey = Plugin._tier1Meadows.Value.Split(new[] { ',', ' ' });
         // Meadows prey give less skill as the level passes 10, 20 and 30: 0.8, then 0.5, then 0.2.
         // Other prey always give 1.
         if (skill != null && skill.m_level > 30)
-            player.RaiseSkill(Skill.fromName("Hunting"), source.Contains(name) ? 0.2f : 1f);
+            player.RaiseSkill(Skill.fromName("Hunting"), meadowsPrey.Contains(name) ? 0.2f : 1f);
         else if (skill != null && skill.m_level > 20)
-            player.RaiseSkill(Skill.fromName("Hunting"), source.Contains(name) ? 0.5f : 1f);
+            player.RaiseSkill(Skill.fromName("Hunting"), meadowsPrey.Contains(name) ? 0.5f : 1f);
         else if (skill != null && skill.m_level > 10)
-            player.RaiseSkill(Skill.fromName("Hunting"), source.Contains(name) ? 0.8f : 1f);
+            player.RaiseSkill(Skill.fromName("Hunting"), meadowsPrey.Contains(name) ? 0.8f : 1f);
         else
             player.RaiseSkill(Skill.fromName("Hunting"), 1f);
     }
@@ -201,9 +200,8 @@ public class CharacterPatch
     /// </summary>
     public static bool IsPrey(Character character)
     {
-        var source = Plugin._CreatureList.ToArray();
         var name = character.gameObject.name.Replace("(Clone)", "");
-        return source.Any(name1 => name == name1);
+        return Plugin._CreatureList.Any(creature => name == creature);
     }
 
     private static bool IsUsingHuntingWeapon(Player player)
