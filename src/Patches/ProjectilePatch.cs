@@ -13,21 +13,21 @@ public class ProjectilePatch
 		// Only projectiles fired by a player can give Hunting experience.
 		if (__instance.m_owner is not Player player)
 			return;
-		var go = (bool)collider ? Projectile.FindHitObject(collider) : null;
-		bool flag1 = false;
+		var go = collider ? Projectile.FindHitObject(collider) : null;
+		bool validTarget = false;
 		bool isCharacter = false;
-		IDestructible component = (bool)go ? go.GetComponent<IDestructible>() : null;
+		IDestructible component = go ? go.GetComponent<IDestructible>() : null;
 		if (component != null)
 		{
 			isCharacter = component is Character;
 			if (!__instance.IsValidTarget(component))
 				return;
-			flag1 = true;
+			validTarget = true;
 		}
 		Character target = component as Character;
 		// Experience is only given for valid prey characters hit by a spear, knife or axe
 		// projectile.
-		if (!flag1 || __instance.m_owner == null || !isCharacter ||
+		if (!validTarget || __instance.m_owner == null || !isCharacter ||
 		    !target || !CharacterPatch.IsPrey(target) ||
 		    __instance.m_skill != Skills.SkillType.Spears && __instance.m_skill != Skills.SkillType.Knives && __instance.m_skill != Skills.SkillType.Axes)
 			return;
