@@ -20,9 +20,9 @@ public class SkillsPatch
 			if (skill.m_level >= 100f) return;
 			// Gives progress as a percent of the next level. For example, an accumulator of 5 with
 			// a requirement of 20 gives 5 / 0.2 = 25%.
-			float Level = (skill.m_accumulator / (skill.GetNextLevelRequirement() / 100));
+			float percent = (skill.m_accumulator / (skill.GetNextLevelRequirement() / 100));
 			__instance.m_player.Message(MessageHud.MessageType.TopLeft,
-				$"Level {Utils.Helper.tFloat(skill.m_level, 0)} Hunting [{Utils.Helper.tFloat(skill.m_accumulator, 2)}/{Utils.Helper.tFloat(skill.GetNextLevelRequirement(), 2)}] ({Utils.Helper.tFloat(Level, 0)}%)",
+				$"Level {Utils.Helper.tFloat(skill.m_level, 0)} Hunting [{Utils.Helper.tFloat(skill.m_accumulator, 2)}/{Utils.Helper.tFloat(skill.GetNextLevelRequirement(), 2)}] ({Utils.Helper.tFloat(percent, 0)}%)",
 				0, skill.m_info.m_icon);
 		}
 		catch
