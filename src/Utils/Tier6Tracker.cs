@@ -29,17 +29,17 @@ public class Tier6Tracker : MonoBehaviour
     {
         var localPlayer = Player.m_localPlayer;
         if (!localPlayer) return;
-        var num = localPlayer.transform.position - transform.position;
+        var distance = localPlayer.transform.position - transform.position;
         var skillFactor = localPlayer.GetSkillFactor("Hunting");
         switch (m_pinData)
         {
             // A level of 0 or less turns this tier off.
-            case null when num.magnitude < m_trackRange.x && Plugin._tier6MistlandsLevel.Value > 0 && skillFactor >= Plugin._tier6MistlandsLevel.Value / 100f && Plugin._CreatureList.Contains(gameObject.name.Replace("(Clone)", "")):
+            case null when distance.magnitude < m_trackRange.x && Plugin._tier6MistlandsLevel.Value > 0 && skillFactor >= Plugin._tier6MistlandsLevel.Value / 100f && Plugin._CreatureList.Contains(gameObject.name.Replace("(Clone)", "")):
                 m_pinData = Minimap.instance.AddPin(transform.position, Minimap.PinType.None, m_preyName, false,false);
                 m_pinData.m_icon = m_pinIcon;
                 m_pinData.m_worldSize = 0.0f;
                 break;
-            case not null when num.magnitude > m_trackRange.y:
+            case not null when distance.magnitude > m_trackRange.y:
                 Minimap.instance.RemovePin(m_pinData);
                 m_pinData = null;
                 break;
@@ -66,7 +66,7 @@ public class Tier6Tracker : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (!(m_pinData != null)) return;
+        if (m_pinData == null) return;
         // Removal errors are swallowed so destroying the creature always finishes.
         try
         {
