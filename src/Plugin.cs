@@ -101,7 +101,7 @@ public class Plugin : BaseUnityPlugin
     /// Used for the tier lists. It swaps the default single-line field for a stretching text area,
     /// because the prefab lists are long comma-separated strings.
     /// </summary>
-    private ConfigEntry<T> config2<T>(string group, string name, T value, string desc, bool synchronizedConfig = true)
+    private ConfigEntry<T> textAreaConfig<T>(string group, string name, T value, string desc, bool synchronizedConfig = true)
     {
         ConfigurationManagerAttributes attributes = new() { CustomDrawer = TextBox };
         
@@ -165,7 +165,7 @@ public class Plugin : BaseUnityPlugin
             new ConfigDescription("Detection radius for tracking down prey.",
                 new AcceptableValueRange<float>(0f, 50f)));
         
-        _tier1Meadows = config2("3- Hunters Instinct", "Tier1 Meadows", "Deer,Boar,Neck,BOH_Hare_Brown,BOH_Hare_Native,BOH_Hare_DarkGrey,BOH_Hare_Exotic,BOH_Hare_White,Fox_TW",
+        _tier1Meadows = textAreaConfig("3- Hunters Instinct", "Tier1 Meadows", "Deer,Boar,Neck,BOH_Hare_Brown,BOH_Hare_Native,BOH_Hare_DarkGrey,BOH_Hare_Exotic,BOH_Hare_White,Fox_TW",
             "Prefab names of creatures you want to track in meadows biome.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         // Editing any tier list rebuilds the whole combined creature list, not just this tier.
@@ -177,7 +177,7 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<int>(0, 100),
                 new ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
         
-        _tier2BlackForest = config2("3- Hunters Instinct", "Tier2 BlackForest", "Razorback_TW,BlackBear_TW",
+        _tier2BlackForest = textAreaConfig("3- Hunters Instinct", "Tier2 BlackForest", "Razorback_TW,BlackBear_TW",
             "Prefab names of creatures you want to track in blackforest biomes.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         _tier2BlackForest.SettingChanged += (_, _) => FillCreatureList();
@@ -186,7 +186,7 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<int>(0, 100),
                 new ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
 
-        _tier3Swamps = config2("3- Hunters Instinct", "Tier3 Swamp", "RottingElk_TW",
+        _tier3Swamps = textAreaConfig("3- Hunters Instinct", "Tier3 Swamp", "RottingElk_TW",
             "Prefab names of creatures you want to track in swamp biome.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         _tier3Swamps.SettingChanged += (_, _) => FillCreatureList();
@@ -195,7 +195,7 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<int>(0, 100),
                 new ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
 
-        _tier4Mountains = config2("3- Hunters Instinct", "Tier4 Mountain", "Wolf,GrizzlyBear_TW",
+        _tier4Mountains = textAreaConfig("3- Hunters Instinct", "Tier4 Mountain", "Wolf,GrizzlyBear_TW",
             "Prefab names of creatures you want to track in mountain biome.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         _tier4Mountains.SettingChanged += (_, _) => FillCreatureList();
@@ -204,7 +204,7 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<int>(0, 100),
                 new ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
 
-        _tier5Plains = config2("3- Hunters Instinct", "Tier5 Plains", "Lox,Prowler_TW",
+        _tier5Plains = textAreaConfig("3- Hunters Instinct", "Tier5 Plains", "Lox,Prowler_TW",
             "Prefab names of creatures you want to track in plains biome.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         _tier5Plains.SettingChanged += (_, _) => FillCreatureList();
@@ -213,7 +213,7 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<int>(0, 100),
                 new ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
         
-        _tier6Mistlands = config2("3- Hunters Instinct", "Tier6 Mistlands", "Hare",
+        _tier6Mistlands = textAreaConfig("3- Hunters Instinct", "Tier6 Mistlands", "Hare",
             "Prefab names of creatures you want to track in mistlands biome.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         _tier6Mistlands.SettingChanged += (_, _) => FillCreatureList();
@@ -222,7 +222,7 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<int>(0, 100),
                 new ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
 
-        _tier7Ashlands = config2("3- Hunters Instinct", "Tier7 Ashlands", "AshenScorpid_TW,AshenDimetrodon_TW,AshenDrake_TW,AshenCrab_TW",
+        _tier7Ashlands = textAreaConfig("3- Hunters Instinct", "Tier7 Ashlands", "AshenScorpid_TW,AshenDimetrodon_TW,AshenDrake_TW,AshenCrab_TW",
             "Prefab names of creatures you want to track in ashlands biome.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         _tier7Ashlands.SettingChanged += (_, _) => FillCreatureList();
@@ -231,7 +231,7 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<int>(0, 100),
                 new ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
 
-        _tier8DeepNorth = config2("3- Hunters Instinct", "Tier8 DeepNorth", "ArcticBear_TW,ArcticWolf_TW,ArcticDrake_TW,ArcticSerpent_TW",
+        _tier8DeepNorth = textAreaConfig("3- Hunters Instinct", "Tier8 DeepNorth", "ArcticBear_TW,ArcticWolf_TW,ArcticDrake_TW,ArcticSerpent_TW",
             "Prefab names of creatures you want to track in deepnorth biome.\n"+
             "(NOTE: You need to logout if you added additional creature while in-game)");
         _tier8DeepNorth.SettingChanged += (_, _) => FillCreatureList();
@@ -271,8 +271,7 @@ public class Plugin : BaseUnityPlugin
         // first call.
         FillCreatureList();
         
-        Assembly assembly = Assembly.GetExecutingAssembly();
-        _harmony.PatchAll(assembly);
+        _harmony.PatchAll(Assembly.GetExecutingAssembly());
         // The watcher starts last, so a reload cannot fire handlers before every entry is bound.
         ConfigWatcher();
     }
